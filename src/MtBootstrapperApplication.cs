@@ -5,6 +5,8 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using Ixtevo.objectifBootstrapper.Configuration;
 
+[assembly: BootstrapperApplication(typeof(Ixtevo.objectifBootstrapper.MtBootstrapperApplication))]
+
 namespace Ixtevo.objectifBootstrapper
 {
     public class MtBootstrapperApplication : BootstrapperApplication

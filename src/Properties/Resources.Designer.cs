@@ -121,6 +121,24 @@ namespace Ixtevo.objectifBootstrapper.Properties {
         }
         
         /// <summary>
+        ///   Sucht eine lokalisierte Zeichenfolge, die Der Link {0} konnte nicht geöffnet werden: {1} ähnelt.
+        /// </summary>
+        public static string Error_CouldNotOpenLink {
+            get {
+                return ResourceManager.GetString("Error_CouldNotOpenLink", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Sucht eine lokalisierte Zeichenfolge, die Die Datei {0} existiert nicht. ähnelt.
+        /// </summary>
+        public static string Error_FileNotExists {
+            get {
+                return ResourceManager.GetString("Error_FileNotExists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Sucht eine lokalisierte Zeichenfolge, die Vorhandene Installation ähnelt.
         /// </summary>
         public static string ExistingInstallationPage_Caption {

@@ -1,0 +1,6 @@
+namespace Ixtevo.objectifBootstrapper.Configuration
+{
+    public class BootstrapperApplicationData
+    {
+    }
+}
