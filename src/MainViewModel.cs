@@ -447,9 +447,9 @@ namespace Ixtevo.objectifBootstrapper
                 {
                     _nextPageCommand = new RelayCommand(delegate(object param)
                     {
-                        // Unknown leads to the licence page only in install mode; in other modes,
-                        // Next on Unknown does nothing.
-                        if (CurrentInstallerPage == InstallerPage.Unknown && IsInstallationMode)
+                        // The Welcome page leads to the licence page in install mode, and to the
+                        // existing-installation page otherwise.
+                        if (CurrentInstallerPage == InstallerPage.WelcomePage && IsInstallationMode)
                             CurrentInstallerPage = InstallerPage.LicencePage;
                         else if (CurrentInstallerPage == InstallerPage.WelcomePage)
                             CurrentInstallerPage = InstallerPage.ExistingInstallationPage;
@@ -457,11 +457,10 @@ namespace Ixtevo.objectifBootstrapper
                             CurrentInstallerPage = InstallerPage.OptionsPage;
                     }, delegate(object param)
                     {
-                        // && binds tighter than ||, so this is Unknown, or the licence page with
-                        // the licence accepted. Next is never enabled on the Welcome page,
-                        // although Execute handles it.
+                        // && binds tighter than ||, so this is the Welcome page, or the licence
+                        // page with the licence accepted.
                         return 
-                            CurrentInstallerPage == InstallerPage.Unknown
+                            CurrentInstallerPage == InstallerPage.WelcomePage
                             || CurrentInstallerPage == InstallerPage.LicencePage && LicenceAccepted;
                     });
                 }
@@ -469,7 +468,7 @@ namespace Ixtevo.objectifBootstrapper
             }
         }
         public bool NextPageEnabled { get { return NextPageCommand.CanExecute(this); } }
-        public bool NextPageVisible { get { return CurrentInstallerPage == InstallerPage.Unknown || CurrentInstallerPage == InstallerPage.LicencePage; } }
+        public bool NextPageVisible { get { return CurrentInstallerPage == InstallerPage.WelcomePage || CurrentInstallerPage == InstallerPage.LicencePage; } }
 
         public ICommand PrevPageCommand
         {
@@ -486,11 +485,12 @@ namespace Ixtevo.objectifBootstrapper
                             
                     }, delegate(object param)
                     {
-                        // Going back is only allowed from the licence and options pages, even
-                        // though Execute also handles ExistingInstallationPage.
+                        // Going back is allowed from the licence, options and
+                        // existing-installation pages.
                         return 
                             CurrentInstallerPage == InstallerPage.LicencePage
-                            || CurrentInstallerPage == InstallerPage.OptionsPage;
+                            || CurrentInstallerPage == InstallerPage.OptionsPage
+                            || CurrentInstallerPage == InstallerPage.ExistingInstallationPage;
                     });
                 }
                     return _prevPageCommand;
