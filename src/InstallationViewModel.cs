@@ -476,7 +476,7 @@ namespace Ixtevo.objectifBootstrapper
 
 			var sqlServerDatasource = string.Empty;
 
-			if(MtBootstrapperApplication.MainViewModel.IsSqlServerInstalled && (MtBootstrapperApplication.MainViewModel.Command.Action == LaunchAction.Install))
+			if(MtBootstrapperApplication.MainViewModel.IsSqlServerInstalled && (MtBootstrapperApplication.MainViewModel.PlannedAction == LaunchAction.Install))
 			{
 				// Instances are tried in reverse of their registry order. The first one that has
 				// filestream enabled and a compatible version wins.
@@ -818,8 +818,9 @@ namespace Ixtevo.objectifBootstrapper
 							if (ErrorType.ExePackage == e.ErrorType || ErrorType.WindowsInstaller == e.ErrorType)
 							{
 								// Do not ask to ignore failures from executable packages.
-								// Do not ask to ignore specific known error codes
-								e.Result = Result.Ignore;
+								// Do not ask to ignore specific known error codes. No dialog is
+								// shown, and the engine's recommendation stands, so the failure
+								// is not ignored.
 							}
 							else
 							{

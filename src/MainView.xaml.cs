@@ -32,9 +32,11 @@ namespace Ixtevo.objectifBootstrapper
         {
             var rtb = (RichTextBox)sender;
             var rtfFilePath = MtBootstrapperApplication.MainViewModel.BootstrapperApplicationPath + @"\License.rtf";
-            // OpenOrCreate creates an empty License.rtf if none exists, so the page shows nothing
-            // instead of throwing.
-            using(var fileStream = new FileStream(rtfFilePath, FileMode.OpenOrCreate))
+            // A missing License.rtf leaves the page empty instead of throwing. The file is only
+            // read.
+            if (!File.Exists(rtfFilePath))
+                return;
+            using(var fileStream = new FileStream(rtfFilePath, FileMode.Open, FileAccess.Read))
             {
                 var range = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
                 range.Load(fileStream, DataFormats.Rtf);
