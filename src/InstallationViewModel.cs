@@ -310,12 +310,12 @@ namespace Ixtevo.objectifBootstrapper
 
 		bool IsCodeMeterInstalled(RegistryKey localMachineRegistry)
 		{
-			const string mtMsaServerKey = @"SOFTWARE\WIBU-SYSTEMS\CodeMeter\Server\CurrentVersion";
+			const string codeMeterServerKey = @"SOFTWARE\WIBU-SYSTEMS\CodeMeter\Server\CurrentVersion";
 			//Active detection
-			var mtMsaServer = localMachineRegistry.OpenSubKey(mtMsaServerKey);
-			if (mtMsaServer != null)
+			var codeMeterServer = localMachineRegistry.OpenSubKey(codeMeterServerKey);
+			if (codeMeterServer != null)
 			{
-				var val = mtMsaServer.GetValue("ExePath", null) as string;
+				var val = codeMeterServer.GetValue("ExePath", null) as string;
 				// Only a non-empty ExePath string counts as installed. A key that is present but
 				// has no path does not.
 				if (!string.IsNullOrEmpty(val))
@@ -343,19 +343,19 @@ namespace Ixtevo.objectifBootstrapper
 		bool IsVstoInstalled(RegistryKey localMachineRegistry)
 		{
 			const string vstoKey = @"SOFTWARE\Microsoft\VSTO Runtime Setup\v4";
-			const string vsroKey = @"SOFTWARE\Microsoft\VSTO Runtime Setup\v4R";
+			const string vstoRKey = @"SOFTWARE\Microsoft\VSTO Runtime Setup\v4R";
 			//Active detection
 			var vsto = localMachineRegistry.OpenSubKey(vstoKey);
-			var vstro = localMachineRegistry.OpenSubKey(vsroKey);
+			var vstoR = localMachineRegistry.OpenSubKey(vstoRKey);
 			// Both the v4 and v4R keys must exist. The v4 key must have Install equal to 1 and the
 			// v4R key must have VSTORFeature_CLR40 equal to 1.
-			if (vsto == null || vstro == null)
+			if (vsto == null || vstoR == null)
 				return false;
 			var installValue = vsto.GetValue("Install", null);
 			if (installValue == null || installValue.ToString() != "1")
 				return false;
-			var reboInstallValue = vstro.GetValue("VSTORFeature_CLR40", null);
-			if (reboInstallValue == null || reboInstallValue.ToString() != "1")
+			var clr40FeatureValue = vstoR.GetValue("VSTORFeature_CLR40", null);
+			if (clr40FeatureValue == null || clr40FeatureValue.ToString() != "1")
 				return false;
 			return true;
 		}
@@ -378,12 +378,12 @@ namespace Ixtevo.objectifBootstrapper
 
 		bool IsSqlServerInstalled(RegistryKey localMachineRegistry)
 		{
-			const string mtMsaServerKey = @"SOFTWARE\Microsoft\Microsoft SQL Server";
+			const string sqlServerKey = @"SOFTWARE\Microsoft\Microsoft SQL Server";
 			//Active detection
-			var mtMsaServer = localMachineRegistry.OpenSubKey(mtMsaServerKey);
-			if (mtMsaServer != null)
+			var sqlServer = localMachineRegistry.OpenSubKey(sqlServerKey);
+			if (sqlServer != null)
 			{
-				var val = mtMsaServer.GetValue("InstalledInstances", null);
+				var val = sqlServer.GetValue("InstalledInstances", null);
 				// Any InstalledInstances value counts, even an empty list. ApplyBegin can
 				// therefore still find no instance to use.
 				if (val != null)
@@ -609,36 +609,36 @@ namespace Ixtevo.objectifBootstrapper
 
 		static IEnumerable<string> FindLocalSqlServer()
 		{
-			var localInstancecs = new List<string>();
+			var localInstances = new List<string>();
 			try
 			{
 				var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 				// The 64-bit view is preferred. The 32-bit view is read only when the 64-bit view
 				// lists no instances, so the two are never merged.
-				if (TryGetInstalledSqlServerInstancesByRegistry(localMachine64, out localInstancecs))
-					return localInstancecs;
+				if (TryGetInstalledSqlServerInstancesByRegistry(localMachine64, out localInstances))
+					return localInstances;
 
 				var localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-				if (TryGetInstalledSqlServerInstancesByRegistry(localMachine32, out localInstancecs))
-					return localInstancecs;
+				if (TryGetInstalledSqlServerInstancesByRegistry(localMachine32, out localInstances))
+					return localInstances;
 			}
 			catch (Exception)
 			{
 			}
 
-			return localInstancecs;
+			return localInstances;
 		}
 
 		static bool TryGetInstalledSqlServerInstancesByRegistry(RegistryKey localMachineRegistry, out List<string> installedInstances)
 		{
 			installedInstances = new List<string>();
-			var mtMsaInstalledInstancesKey = localMachineRegistry.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server");
-			if (mtMsaInstalledInstancesKey != null)
+			var sqlServerKey = localMachineRegistry.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server");
+			if (sqlServerKey != null)
 			{
 				// A missing value yields an empty array. A value of another registry type would
 				// make this cast throw, and the caller's catch would then return whatever list had
 				// been collected.
-				var dbInstances = (string[])mtMsaInstalledInstancesKey.GetValue("InstalledInstances", new string[0]);
+				var dbInstances = (string[])sqlServerKey.GetValue("InstalledInstances", new string[0]);
 				foreach (var dbInstance in dbInstances)
 				{
 					// to make SQlInstance work, use MachineName when using the default instance.

@@ -59,13 +59,13 @@ namespace Ixtevo.objectifBootstrapper
 
             // The current number and date formats are kept, so only the language changes and user
             // formatting stays the same.
-            var n = (System.Globalization.NumberFormatInfo)System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone();
-            var d = (System.Globalization.DateTimeFormatInfo)System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.Clone();
+            var numberFormat = (System.Globalization.NumberFormatInfo)System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone();
+            var dateTimeFormat = (System.Globalization.DateTimeFormatInfo)System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.Clone();
 
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(cultureName)
             {
-                NumberFormat = n, 
-                DateTimeFormat = d
+                NumberFormat = numberFormat, 
+                DateTimeFormat = dateTimeFormat
             };
 
             System.Threading.Thread.CurrentThread.CurrentUICulture = System.Threading.Thread.CurrentThread.CurrentCulture;
