@@ -543,8 +543,8 @@ namespace Ixtevo.objectifBootstrapper
             }
         }
 
-        #region Planing
-        private LaunchAction        _plannedAction { get; set; }
+        #region Planning
+        private LaunchAction        _plannedAction;
         public LaunchAction PlannedAction
         {
             get { return _plannedAction; }
