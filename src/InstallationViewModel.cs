@@ -495,12 +495,12 @@ namespace Ixtevo.objectifBootstrapper
 
 					// ApplyBegin may arrive off the UI thread, so the message box is marshalled to
 					// the view's dispatcher.
-					MtBootstrapperApplication.View.Dispatcher.Invoke((Action)(() =>
+					MtBootstrapperApplication.View.Dispatcher.Invoke(() =>
 					{
 						var caption = string.Format(_mainViewModel.GetLocalizedString("Installation_Title"), _mainViewModel.SetupDisplayName);
 						var messageText = _mainViewModel.GetLocalizedString("Hint_ActivateFileStreamOnExistingSqlServerInstance");
 						MessageBox.Show(MtBootstrapperApplication.View, messageText, caption, MessageBoxButton.OK, MessageBoxImage.Hand);
-					}));
+					});
 					return;
 				}
 			}
@@ -845,11 +845,11 @@ namespace Ixtevo.objectifBootstrapper
 								}
 
 								var result = MessageBoxResult.None;
-								MtBootstrapperApplication.View.Dispatcher.Invoke((Action)(() =>
+								MtBootstrapperApplication.View.Dispatcher.Invoke(() =>
 								{
 									var caption = string.Format(_mainViewModel.GetLocalizedString("Installation_Title"), _mainViewModel.SetupDisplayName);
 									result = MessageBox.Show(MtBootstrapperApplication.View, e.ErrorMessage, caption, msgbox, MessageBoxImage.Hand);
-								}));
+								});
 								// The hint is only passed back as a result when its low nibble
 								// names the same button set as the one shown. The MessageBoxResult
 								// is cast straight to the Burn Result, so their numeric values are
